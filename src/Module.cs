@@ -144,9 +144,9 @@ unsafe partial class Module
         }
         else if (Module.isxdigit(bAscii) != 0)
         {
-            // Adding 201 wraps to subtracting 55, so 'A'..'F' map to 10..15. For example, "4F"
-            // becomes 0x40 + 15 = 0x4F.
-            return (byte)(bAscii + 201);
+            // Clearing bit 5 turns 'a'..'f' into 'A'..'F', and adding 201 wraps to subtracting 55,
+            // so both cases map to 10..15. For example, "4F" and "4f" become 0x40 + 15 = 0x4F.
+            return (byte)((bAscii & 0xDF) + 201);
         }
         else
         {
