@@ -96,6 +96,18 @@ unsafe partial class Module
         }
         return zip;
     }
+    public static int CompressZip(CZip* zip, byte* pSource, int nLength)
+    {
+        // Room for zlib's worst case, which grows by less than 0.1% of the source plus 13 bytes.
+        // The data comes from malloc and aa releases it, also when compress fails.
+        int nZipLength = nLength + nLength / 1000 + 13;
+        byte* pData = (byte*)Module.malloc((UInt32)nZipLength);
+        int result = Module.compress(pData, &nZipLength, pSource, (UInt32)nLength);
+
+        *(byte**)((byte*)zip + 312) = pData;
+        zip->nLength = nZipLength;
+        return result;
+    }
 
     public static byte* GetUnZipData(CUnZip* unZip)
     {
@@ -133,6 +145,22 @@ unsafe partial class Module
             Module.delete(unZip);
         }
         return unZip;
+    }
+    public static int UncompressUnZip(CUnZip* unZip, byte* pSource, int nLength)
+    {
+        int result = -5;
+        int nSize = 0;
+
+        // The unzipped size is stored nowhere. While the buffer is too small (Z_BUF_ERROR), it is
+        // released and one twice as large is tried. ah releases the last one.
+        for (nSize = nLength * 4 + 64; result == -5; nSize *= 2)
+        {
+            ah(unZip, true);
+            unZip->pData = (byte*)Module.malloc((UInt32)nSize);
+            unZip->nLength = nSize;
+            result = Module.uncompress(unZip->pData, &unZip->nLength, pSource, (UInt32)nLength);
+        }
+        return result;
     }
 
     public static byte AsciiByteToBinByte(byte bAscii)

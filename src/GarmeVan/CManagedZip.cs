@@ -56,5 +56,60 @@ namespace GarmeVan
             return sMessage;
         }
 
+        private int PBYTELength(byte* pBuffer)
+        {
+            int nLength = 0;
+
+            while (pBuffer[nLength] != 0)
+                nLength++;
+            return nLength;
+        }
+
+        private bool ZipPBYTE(byte* pBuffer, int nLength, ref System.Array outArray)
+        {
+            CZip zip = new CZip();
+            bool result = Module.CompressZip(&zip, pBuffer, nLength) == 0;
+
+            if (result)
+                PBYTEToArray(Module.GetZipData(&zip), Module.GetZipLength(&zip), ref outArray);
+            Module.ResetZip(&zip);
+            return result;
+        }
+
+        // Turns the text form (the marker, then the zipped bytes as hex digits) into unZip.
+        private bool UnZipToCUnZip(string inString, CUnZip* unZip)
+        {
+            byte* pText = StringToPBYTE(inString);
+            int nLength = PBYTELength(pText);
+            byte* pBinary = Module.AsciiToBin(pText, &nLength);
+            bool result = pBinary != null && Module.UncompressUnZip(unZip, pBinary, nLength) == 0;
+
+            Module.free(pBinary);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(new System.IntPtr(pText));
+            return result;
+        }
+
+        // Zips the text's bytes (all of them, also where they outnumber its characters).
+        public bool Zip(string inString, ref System.Array outArray)
+        {
+            byte* pText = StringToPBYTE(inString);
+            bool result = ZipPBYTE(pText, PBYTELength(pText), ref outArray);
+
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(new System.IntPtr(pText));
+            return result;
+        }
+
+        // False, with outString untouched, when inString is not the text form of zipped data.
+        public bool UnZip(string inString, ref string outString)
+        {
+            CUnZip unZip = new CUnZip();
+            bool result = UnZipToCUnZip(inString, &unZip);
+
+            if (result)
+                PBYTEToString(Module.GetUnZipData(&unZip), Module.GetUnZipLength(&unZip), ref outString);
+            Module.ResetUnZip(&unZip);
+            return result;
+        }
+
     }
 }
