@@ -46,4 +46,22 @@ public class CManagedZipTests
         Assert.False(zip.UnZip(textForm.Substring(0, textForm.Length - 12), ref outString));
         Assert.Equal("unchanged", outString);
     }
+
+    [Fact]
+    public void ZipFileAndUnZipFileRoundTripBytes()
+    {
+        CManagedZip zip = new CManagedZip();
+        string fileName = Path.GetTempFileName();
+        Array zipped = null;
+
+        File.WriteAllBytes(fileName, new byte[] { 0, 0xFF, 0, 0xFF, 7 });
+        Assert.True(zip.ZipFile(fileName, ref zipped));
+        Assert.True(zip.UnZipFile("GarmeVanZipData" + BitConverter.ToString((byte[])zipped), fileName + ".unzipped"));
+        Assert.Equal(new byte[] { 0, 0xFF, 0, 0xFF, 7 }, File.ReadAllBytes(fileName + ".unzipped"));
+
+        Assert.False(zip.ZipFile(fileName + ".missing", ref zipped));
+        Assert.False(zip.UnZipFile("GarmeVanZipData" + BitConverter.ToString((byte[])zipped), fileName + ".missing/out"));
+        File.Delete(fileName);
+        File.Delete(fileName + ".unzipped");
+    }
 }

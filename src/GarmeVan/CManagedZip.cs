@@ -111,5 +111,54 @@ namespace GarmeVan
             return result;
         }
 
+        private _iobuf* OpenFile(string fileName, string mode)
+        {
+            sbyte* sName = StringToChar(fileName);
+            sbyte* sMode = StringToChar(mode);
+            _iobuf* pFile = Module.fopen(sName, sMode);
+
+            Module.delete(sName);
+            Module.delete(sMode);
+            return pFile;
+        }
+
+        // Zips the file's whole contents as Zip zips a text. False when the file can't be opened.
+        public bool ZipFile(string fileName, ref System.Array outArray)
+        {
+            _iobuf* pFile = OpenFile(fileName, "rb");
+            byte* pBuffer = null;
+            int nLength = 0;
+            bool result = false;
+
+            if (pFile == null)
+                return false;
+            Module.fseek(pFile, 0, 2);
+            nLength = Module.ftell(pFile);
+            Module.fseek(pFile, 0, 0);
+            pBuffer = (byte*)Module.malloc((UInt32)nLength + 1);
+            nLength = (int)Module.fread(pBuffer, 1, (UInt32)nLength, pFile);
+            Module.fclose(pFile);
+            result = ZipPBYTE(pBuffer, nLength, ref outArray);
+            Module.free(pBuffer);
+            return result;
+        }
+
+        // Unzips the text form as UnZip does and writes the bytes to the file. False when the
+        // text doesn't unzip or the file can't be opened.
+        public bool UnZipFile(string inString, string fileName)
+        {
+            CUnZip unZip = new CUnZip();
+            _iobuf* pFile = null;
+            bool result = UnZipToCUnZip(inString, &unZip) && (pFile = OpenFile(fileName, "wb")) != null;
+
+            if (result)
+            {
+                Module.fwrite(Module.GetUnZipData(&unZip), 1, (UInt32)Module.GetUnZipLength(&unZip), pFile);
+                Module.fclose(pFile);
+            }
+            Module.ResetUnZip(&unZip);
+            return result;
+        }
+
     }
 }
