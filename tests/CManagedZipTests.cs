@@ -15,7 +15,6 @@ public class CManagedZipTests
         foreach (string text in new[] { "", new string('x', 5000), "Grüße, 世界" })
         {
             Array zipped = null;
-            string outString = null;
             MemoryStream inflated = new MemoryStream();
 
             Assert.True(zip.Zip(text, ref zipped));
@@ -24,7 +23,7 @@ public class CManagedZipTests
 
             foreach (string hex in new[] { BitConverter.ToString((byte[])zipped), BitConverter.ToString((byte[])zipped).ToLowerInvariant() })
             {
-                outString = null;
+                string outString = null;
                 Assert.True(zip.UnZip("GarmeVanZipData" + hex, ref outString));
                 Assert.Equal(text, outString);
             }
