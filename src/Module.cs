@@ -83,13 +83,13 @@ unsafe partial class Module
     }
     public static void ResetZip(CZip* zip)
     {
-        aa(zip, true);
+        ClearZip(zip, true);
     }
     public static void* DestroyZip(CZip* zip, UInt32 flags)
     {
-        am(zip);
+        CleanUpZip(zip);
         // Bit 1 of flags controls whether the object's memory is released after cleanup. Without
-        // it, only am runs.
+        // it, only CleanUpZip runs.
         if ((flags & 1u) != 0u)
         {
             Module.delete(zip);
@@ -99,7 +99,7 @@ unsafe partial class Module
     public static int CompressZip(CZip* zip, byte* pSource, int nLength)
     {
         // Room for zlib's worst case, which grows by less than 0.1% of the source plus 13 bytes.
-        // The data comes from malloc and aa releases it, also when compress fails.
+        // The data comes from malloc and ClearZip releases it, also when compress fails.
         int nZipLength = nLength + nLength / 1000 + 13;
         byte* pData = (byte*)Module.malloc((UInt32)nZipLength);
         int result = Module.compress(pData, &nZipLength, pSource, (UInt32)nLength);
@@ -133,13 +133,13 @@ unsafe partial class Module
     }
     public static void ResetUnZip(CUnZip* unZip)
     {
-        ah(unZip, true);
+        ClearUnZip(unZip, true);
     }
     public static void* DestroyUnZip(CUnZip* unZip, UInt32 flags)
     {
         // Bit 1 of flags also deletes the object itself. The returned pointer must not be used
         // after that.
-        aq(unZip);
+        CleanUpUnZip(unZip);
         if ((flags & 1u) != 0u)
         {
             Module.delete(unZip);
@@ -152,10 +152,10 @@ unsafe partial class Module
         int nSize = 0;
 
         // The unzipped size is stored nowhere. While the buffer is too small (Z_BUF_ERROR), it is
-        // released and one twice as large is tried. ah releases the last one.
+        // released and one twice as large is tried. ClearUnZip releases the last one.
         for (nSize = nLength * 4 + 64; result == -5; nSize *= 2)
         {
-            ah(unZip, true);
+            ClearUnZip(unZip, true);
             unZip->pData = (byte*)Module.malloc((UInt32)nSize);
             unZip->nLength = nSize;
             result = Module.uncompress(unZip->pData, &unZip->nLength, pSource, (UInt32)nLength);
@@ -192,9 +192,9 @@ unsafe partial class Module
         if((*nBuffSize) < 15)
             return null;
 
-        // The input must start with the 15-byte marker in t. Shorter input, or a different prefix,
-        // returns null and leaves *nBuffSize unchanged.
-        if(memcmp(pAsciiBuffer,t,15)!=0)
+        // The input must start with the 15-byte marker in pZipMarker. Shorter input, or a different
+        // prefix, returns null and leaves *nBuffSize unchanged.
+        if(memcmp(pAsciiBuffer,pZipMarker,15)!=0)
             return null;
 
         // Two hex digits make one output byte, so half the input length is enough for the output.

@@ -27,9 +27,9 @@ struct _iobuf
 unsafe partial class Module
 {
     // The marker that starts the text form of zipped data. It lives as long as the program.
-    public static byte* t = (byte*)Marshal.StringToHGlobalAnsi("GarmeVanZipData");
+    public static byte* pZipMarker = (byte*)Marshal.StringToHGlobalAnsi("GarmeVanZipData");
 
-    public static void aa(CZip* zip, bool bFree)
+    public static void ClearZip(CZip* zip, bool bFree)
     {
         if (bFree)
         {
@@ -37,12 +37,12 @@ unsafe partial class Module
         }
         *zip = new CZip();
     }
-    public static void am(CZip* zip)
+    public static void CleanUpZip(CZip* zip)
     {
-        aa(zip, true);
+        ClearZip(zip, true);
     }
 
-    public static void ah(CUnZip* unZip, bool bFree)
+    public static void ClearUnZip(CUnZip* unZip, bool bFree)
     {
         if (bFree)
         {
@@ -50,8 +50,8 @@ unsafe partial class Module
         }
         *unZip = new CUnZip();
     }
-    public static void aq(CUnZip* unZip)
+    public static void CleanUpUnZip(CUnZip* unZip)
     {
-        ah(unZip, true);
+        ClearUnZip(unZip, true);
     }
 }
