@@ -42,26 +42,17 @@ unsafe partial class Module
 
     public static int GetZipLength(CZip* zip)
     {
-        int result = 0;
-
-        result = zip->nLength;
-        return result;
+        return zip->nLength;
     }
     public static byte* GetZipBuffer(CZip* zip)
     {
-        byte* result = null;
-
         // The zip buffer is the 300 bytes starting at offset 9. The data pointer is stored at
         // offset 312.
-        result = (byte*)zip + 9;
-        return result;
+        return (byte*)zip + 9;
     }
     public static byte* GetZipData(CZip* zip)
     {
-        byte* result = null;
-
-        result = *(byte**)((byte*)zip + 312);
-        return result;
+        return *(byte**)((byte*)zip + 312);
     }
     public static CZip* AssignZip(CZip* zip, CZip* other)
     {
@@ -111,17 +102,11 @@ unsafe partial class Module
 
     public static byte* GetUnZipData(CUnZip* unZip)
     {
-        byte* result = null;
-
-        result = unZip->pData;
-        return result;
+        return unZip->pData;
     }
     public static int GetUnZipLength(CUnZip* unZip)
     {
-        int result = 0;
-
-        result = unZip->nLength;
-        return result;
+        return unZip->nLength;
     }
     public static CUnZip* AssignUnZip(CUnZip* unZip, CUnZip* other)
     {
