@@ -13,8 +13,8 @@ namespace GarmeVan
 
             // The buffer comes from the HGlobal heap and must be released with
             // Marshal.FreeHGlobal, not with free or delete.
-            System.IntPtr a = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(inString);
-            return (byte*)a.ToPointer();
+            System.IntPtr p = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(inString);
+            return (byte*)p.ToPointer();
         }
 
         private void PBYTEToArray(byte* pBuffer, int nLength, ref System.Array outArray)
